@@ -112,12 +112,11 @@ namespace FastBoot
         }
 
         /// <summary>
-        /// This flips the state rather than forcing it on, so calling it while already on shows Off
-        /// but still writes the enabled setting.
+        /// Sets the state to on, shows the On image and writes the enabled setting.
         /// </summary>
         public void SwitchToOn()
         {
-            bOnOffStatus = !bOnOffStatus;
+            bOnOffStatus = true;
             if (bOnOffStatus)
             {
                 ImageSource imgSource = new BitmapImage(new Uri("Pack://application:,,,/Image\\On_default.png"));
@@ -150,11 +149,11 @@ namespace FastBoot
         }
 
         /// <summary>
-        /// Like SwitchToOn, this flips the state, yet it always writes the disabled setting.
+        /// Like SwitchToOn, this sets the state, to off, and writes the disabled setting.
         /// </summary>
         public void SwitchToOff()
         {
-            bOnOffStatus = !bOnOffStatus;
+            bOnOffStatus = false;
             if (bOnOffStatus)
             {
                 ImageSource imgSource = new BitmapImage(new Uri("Pack://application:,,,/Image\\On_default.png"));
