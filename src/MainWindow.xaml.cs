@@ -202,7 +202,7 @@ namespace FastBoot
                             // example, a panel top of 456 and a dialog height of 200 give 266, so
                             // the two windows overlap by 10 units.
                             DoubleAnimation animation1 = new DoubleAnimation(gotobios.Top - gotobios.Height + 10, new Duration(TimeSpan.FromMilliseconds(2000)));
-                            gotobios.BeginAnimation(Canvas.TopProperty, animation1);
+                            gotobios.BeginAnimation(Window.TopProperty, animation1);
                             // ShowDialog blocks this dispatcher callback until the dialog closes.
                             gotobios.ShowDialog();
                         }
@@ -250,7 +250,7 @@ namespace FastBoot
                         gotobios.Top = this.Top;
                         gotobios.Left = this.Left;
                         DoubleAnimation animation = new DoubleAnimation(gotobios.Top - gotobios.Height + 10, new Duration(TimeSpan.FromMilliseconds(2000)));
-                        gotobios.BeginAnimation(Canvas.TopProperty, animation);
+                        gotobios.BeginAnimation(Window.TopProperty, animation);
                         gotobios.ShowDialog();
                     }
                 });
@@ -831,7 +831,7 @@ namespace FastBoot
                 gotobios.Top = this.Top;
                 gotobios.Left = this.Left;
                 DoubleAnimation animation = new DoubleAnimation(gotobios.Top - gotobios.Height + 10, new Duration(TimeSpan.FromMilliseconds(2000)));
-                gotobios.BeginAnimation(Canvas.TopProperty, animation);
+                gotobios.BeginAnimation(Window.TopProperty, animation);
                 gotobios.ShowDialog();
             }
             else if (img.Tag as string == "Help_OnOff")
@@ -842,7 +842,7 @@ namespace FastBoot
                 help.Left = this.Left;
                 help.Visibility = Visibility.Visible;
                 DoubleAnimation animation2 = new DoubleAnimation(help.Top - help.Height + 10, new Duration(TimeSpan.FromMilliseconds(2000)));
-                help.BeginAnimation(Canvas.TopProperty, animation2);
+                help.BeginAnimation(Window.TopProperty, animation2);
                 help.ShowDialog();
             }
             else if (img.Tag as string == "Help_GoToBios")
@@ -854,7 +854,7 @@ namespace FastBoot
                 help.Visibility = Visibility.Visible;
                 // The GoToBios help slides over 5 s, and the other popups over 2 s.
                 DoubleAnimation animation2 = new DoubleAnimation(help.Top - help.Height + 10, new Duration(TimeSpan.FromMilliseconds(5000)));
-                help.BeginAnimation(Canvas.TopProperty, animation2);
+                help.BeginAnimation(Window.TopProperty, animation2);
                 help.ShowDialog();
             }
             else if (img.Tag as string == "close")
