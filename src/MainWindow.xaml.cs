@@ -409,8 +409,8 @@ namespace FastBoot
                 // A 32-bit process on 64-bit Windows sees "x86" here, so this tests the process's
                 // bitness. Only a 64-bit process opens Wow6432Node by name, and a 32-bit one is
                 // redirected there already. Both therefore read the same 32-bit view.
-                bool is64BitOperatingSystem = !string.IsNullOrEmpty(s) && !(string.Compare(s, 0, "x86", 0, 3, true) == 0);
-                var key_PELRAVELSuite = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(is64BitOperatingSystem ? @"SOFTWARE\Wow6432Node\PELRAVEL\PELRAVEL SUITE" : @"SOFTWARE\PELRAVEL\PELRAVEL SUITE");
+                bool is64BitProcess = !string.IsNullOrEmpty(s) && !(string.Compare(s, 0, "x86", 0, 3, true) == 0);
+                var key_PELRAVELSuite = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(is64BitProcess ? @"SOFTWARE\Wow6432Node\PELRAVEL\PELRAVEL SUITE" : @"SOFTWARE\PELRAVEL\PELRAVEL SUITE");
                 string WorkDir = "";
                 if (key_PELRAVELSuite != null)
                 {
@@ -489,10 +489,10 @@ namespace FastBoot
 
                 TextBlock txtBlock = new TextBlock();
                 var s_TXT = Environment.GetEnvironmentVariable("PROCESSOR_ARCHITECTURE");
-                bool is64BitOSTXT = !string.IsNullOrEmpty(s_TXT) && !(string.Compare(s_TXT, 0, "x86", 0, 3, true) == 0);
+                bool is64BitProcessTXT = !string.IsNullOrEmpty(s_TXT) && !(string.Compare(s_TXT, 0, "x86", 0, 3, true) == 0);
                 // The registry AppVersion wins. If the key exists but the value is missing, the
                 // text ends after " : ".
-                var key_Version = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(is64BitOSTXT ? @"SOFTWARE\Wow6432Node\PELRAVEL\FastBoot" : @"SOFTWARE\PELRAVEL\FastBoot");
+                var key_Version = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(is64BitProcessTXT ? @"SOFTWARE\Wow6432Node\PELRAVEL\FastBoot" : @"SOFTWARE\PELRAVEL\FastBoot");
                 string sAppVersion = "";
                 if (key_Version != null)
                 {
@@ -617,11 +617,11 @@ namespace FastBoot
             string s = Environment.GetEnvironmentVariable("PROCESSOR_ARCHITECTURE");
             // This is the same bitness test as in the constructor, written inverted.
             bool is64BitProcess = (s == null || s == "" || string.Compare(s, 0, "x86", 0, 3, true) == 0) ? false : true;
-            var key_PELRAVELFastBoot = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(!is64BitProcess ? @"SOFTWARE\PELRAVEL\PELRAVEL SUITE" : @"SOFTWARE\Wow6432Node\PELRAVEL\PELRAVEL SUITE");
+            var key_PELRAVELSuite = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(!is64BitProcess ? @"SOFTWARE\PELRAVEL\PELRAVEL SUITE" : @"SOFTWARE\Wow6432Node\PELRAVEL\PELRAVEL SUITE");
             string WorkDir = "";
-            if (key_PELRAVELFastBoot != null)
+            if (key_PELRAVELSuite != null)
             {
-                WorkDir = (string)key_PELRAVELFastBoot.GetValue("WorkDir");
+                WorkDir = (string)key_PELRAVELSuite.GetValue("WorkDir");
             }
 
             if (WorkDir != "")
@@ -685,11 +685,11 @@ namespace FastBoot
 
             string s = Environment.GetEnvironmentVariable("PROCESSOR_ARCHITECTURE");
             bool is64BitProcess = (s == null || s == "" || string.Compare(s, 0, "x86", 0, 3, true) == 0) ? false : true;
-            var key_PELRAVELFastBoot = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(!is64BitProcess ? @"SOFTWARE\PELRAVEL\PELRAVEL SUITE" : @"SOFTWARE\Wow6432Node\PELRAVEL\PELRAVEL SUITE");
+            var key_PELRAVELSuite = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(!is64BitProcess ? @"SOFTWARE\PELRAVEL\PELRAVEL SUITE" : @"SOFTWARE\Wow6432Node\PELRAVEL\PELRAVEL SUITE");
             string WorkDir = "";
-            if (key_PELRAVELFastBoot != null)
+            if (key_PELRAVELSuite != null)
             {
-                WorkDir = (string)key_PELRAVELFastBoot.GetValue("WorkDir");
+                WorkDir = (string)key_PELRAVELSuite.GetValue("WorkDir");
             }
 
             if (WorkDir != "")
