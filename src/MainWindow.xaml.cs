@@ -151,7 +151,7 @@ namespace FastBoot
                 // length.
                 if (len > UInt16.MaxValue)
                 {
-                    len = (int)UInt16.MaxValue;
+                    len = UInt16.MaxValue;
                 }
                 ioStream.Write(outBuffer, 0, len);
                 ioStream.Flush();
@@ -233,9 +233,9 @@ namespace FastBoot
                         // AppliedDPI is in dots per inch, so this is iDPI / 96. For example, 144
                         // gives 1.5, and a working-area bottom of 1040 physical pixels becomes 693
                         // WPF units. The panel top is then 693 - 237 = 456.
-                        NewDPI = (double)iDPI / 0.96 / 100;
-                        tempBottom = (double)RealBottom / NewDPI;
-                        tempRight = (double)RealRight / NewDPI;
+                        NewDPI = iDPI / 0.96 / 100;
+                        tempBottom = RealBottom / NewDPI;
+                        tempRight = RealRight / NewDPI;
 
                         // The scaled values overwrite the physical ones. Each repositioning
                         // rereads the working area first, so the scale is never applied twice.
@@ -314,9 +314,9 @@ namespace FastBoot
             this.Height = 237;
             this.Width = 440;
 
-            NewDPI = (double)iDPI / 0.96 / 100;
-            tempBottom = (double)RealBottom / NewDPI;
-            tempRight = (double)RealRight / NewDPI;
+            NewDPI = iDPI / 0.96 / 100;
+            tempBottom = RealBottom / NewDPI;
+            tempRight = RealRight / NewDPI;
 
             RealBottom = (int)tempBottom;
             RealRight = (int)tempRight;
@@ -371,7 +371,7 @@ namespace FastBoot
                 this.MouseEnter += new System.Windows.Input.MouseEventHandler(this.Window_MouseEnter_1);
 
                 TextBlock txtBlock_Default = new TextBlock();
-                txtBlock_Default.Text = this.FindResource("StringFASTBOOT") as string; ;
+                txtBlock_Default.Text = this.FindResource("StringFASTBOOT") as string;
                 txtBlock_Default.FontFamily = new System.Windows.Media.FontFamily("Arial");
                 txtBlock_Default.Foreground = System.Windows.Media.Brushes.White;
                 txtBlock_Default.FontSize = 24;
@@ -673,9 +673,9 @@ namespace FastBoot
                 if (ScreenHeight > RealBottom)
                     TopShift = RealBottom - ScreenHeight;
 
-            NewDPI = (double)iDPI / 0.96 / 100;
-            tempBottom = (double)RealBottom / NewDPI;
-            tempRight = (double)RealRight / NewDPI;
+            NewDPI = iDPI / 0.96 / 100;
+            tempBottom = RealBottom / NewDPI;
+            tempRight = RealRight / NewDPI;
 
             RealBottom = (int)tempBottom;
             RealRight = (int)tempRight;
@@ -814,9 +814,9 @@ namespace FastBoot
                 if (ScreenHeight > RealBottom)
                     TopShift = RealBottom - ScreenHeight;
 
-            NewDPI = (double)iDPI / 0.96 / 100;
-            tempBottom = (double)RealBottom / NewDPI;
-            tempRight = (double)RealRight / NewDPI;
+            NewDPI = iDPI / 0.96 / 100;
+            tempBottom = RealBottom / NewDPI;
+            tempRight = RealRight / NewDPI;
 
             RealBottom = (int)tempBottom;
             RealRight = (int)tempRight;
