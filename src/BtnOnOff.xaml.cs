@@ -131,11 +131,11 @@ namespace FastBoot
         }
 
         /// <summary>
-        /// Only changes the picture: bOnOffStatus is left as it is and no file is written, so a
-        /// later hover can show the other state.
+        /// Sets the state and the picture to match a stored value; no file is written.
         /// </summary>
         public void SetOn_Off(bool bOnOff)
         {
+            bOnOffStatus = bOnOff;
             if (bOnOff)
             {
                 ImageSource imgSource = new BitmapImage(new Uri("Pack://application:,,,/Image\\On_default.png"));
@@ -193,10 +193,9 @@ namespace FastBoot
 
 			if (RSubKey != null)
 			{
-				// The cast gives null when WorkDir is missing. Null is not equal to "", so the
-				// path is still built from it and the file check runs on
-				// "\FastBoot\SUITE_FastBoot.ini".
-				Suite_Path = (string)RSubKey.GetValue("WorkDir");
+				// A missing WorkDir gives "", so the suite file is skipped.
+				Suite_Path = (string)RSubKey.GetValue("WorkDir", "");
+				RSubKey.Close();
 			}
 
 
@@ -240,7 +239,8 @@ namespace FastBoot
 
 			if (RSubKey != null)
 			{
-				Suite_Path = (string)RSubKey.GetValue("WorkDir");
+				Suite_Path = (string)RSubKey.GetValue("WorkDir", "");
+				RSubKey.Close();
 			}
 
 

@@ -113,7 +113,12 @@ namespace FastBoot
                     _pipeServer = new NamedPipeServerStream(_pipeName, PipeDirection.In, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
                     _pipeServer.BeginWaitForConnection(new AsyncCallback(WaitForConnectionCallBack), _pipeServer);
                 }
-                catch (Exception) { }
+                catch (Exception)
+                {
+                    // A broken connection or a failed read closes this instance and listens again.
+                    ((NamedPipeServerStream)iar.AsyncState).Close();
+                    Listen(_pipeName);
+                }
             }
         }
 
@@ -414,7 +419,8 @@ namespace FastBoot
                 string WorkDir = "";
                 if (key_PELRAVELSuite != null)
                 {
-                    WorkDir = (string)key_PELRAVELSuite.GetValue("WorkDir");
+                    WorkDir = (string)key_PELRAVELSuite.GetValue("WorkDir", "");
+                    key_PELRAVELSuite.Close();
                 }
 
                 // The suite's Status takes precedence when its file exists. Otherwise Status comes
@@ -621,7 +627,8 @@ namespace FastBoot
             string WorkDir = "";
             if (key_PELRAVELSuite != null)
             {
-                WorkDir = (string)key_PELRAVELSuite.GetValue("WorkDir");
+                WorkDir = (string)key_PELRAVELSuite.GetValue("WorkDir", "");
+                key_PELRAVELSuite.Close();
             }
 
             if (WorkDir != "")
@@ -689,7 +696,8 @@ namespace FastBoot
             string WorkDir = "";
             if (key_PELRAVELSuite != null)
             {
-                WorkDir = (string)key_PELRAVELSuite.GetValue("WorkDir");
+                WorkDir = (string)key_PELRAVELSuite.GetValue("WorkDir", "");
+                key_PELRAVELSuite.Close();
             }
 
             if (WorkDir != "")
@@ -1012,7 +1020,7 @@ namespace FastBoot
                     this.Timer_detectINI = null;
                     this.Button1_Image = null;
                     this.Button2_Image = null;
-                    this.Button1_Image = null;
+                    this.Button3_Image = null;
                     this.m_menu = null;
                     GC.Collect(1);
                     GC.WaitForPendingFinalizers();
